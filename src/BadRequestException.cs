@@ -1,0 +1,9 @@
+using System;
+
+namespace UnityRest
+{
+	public class BadRequestException : Exception
+	{
+
+	}
+}
