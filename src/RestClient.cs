@@ -8,20 +8,15 @@ namespace UnityRest
 	public delegate void ResponseDelegate(RestResponse response);
 	public delegate void ResponseDelegate<T>(RestResponse<T> response);
 
-	/// <summary>
-	/// One shared timeout flag serves all requests, so concurrent requests can see each other's
-	/// timeout.
-	/// </summary>
 	public class RestClient : MonoBehaviour
 	{
 		private string BaseUrl;
 		private float timeout;
-		private bool isDisposed = false;
+		private HashSet<WWW> disposed = new HashSet<WWW> ();
 
 		public void Init(string baseUrl)
 		{
 			this.BaseUrl = baseUrl;
-			isDisposed = false;
 			timeout = 0;
 		}
 
@@ -46,8 +41,6 @@ namespace UnityRest
 
 		private IEnumerator RequestEnumerator(RestRequest request, ResponseDelegate callback)
 		{
-			isDisposed = false;
-
 			WWW www;
 			if (request.method == Method.POST)
 			{
@@ -75,7 +68,7 @@ namespace UnityRest
 			var response = new RestResponse ();
 
 			// Checked first because a disposed WWW must not be read.
-			if (isDisposed)
+			if (disposed.Remove (www))
 			{
 				response.error = true;
 				response.errorMessage = "timeout";
@@ -98,7 +91,6 @@ namespace UnityRest
 
 		private IEnumerator RequestEnumerator<T>(RestRequest request, ResponseDelegate<T> callback)
 		{
-			isDisposed = false;
 			WWW www;
 
 			if (request.method == Method.POST)
@@ -127,7 +119,7 @@ namespace UnityRest
 
 			var response = new RestResponse<T> ();
 
-			if (isDisposed)
+			if (disposed.Remove (www))
 			{
 				response.error = true;
 				response.errorMessage = "timeout";
@@ -162,7 +154,7 @@ namespace UnityRest
 				// Time.time is scaled frame time, so a paused game delays the timeout.
 				if ((this.timeout > 0) && (Time.time - requestTime > timeout))
 				{
-					isDisposed = true;
+					disposed.Add (www);
 					www.Dispose ();
 					break;
 				}

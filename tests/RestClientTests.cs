@@ -135,5 +135,24 @@ namespace UnityRest.Tests
 				Assert.Equal ("timeout", response.errorMessage);
 			}
 		}
+
+		[Fact]
+		public void EachRequestHasItsOwnTimeout ()
+		{
+			using (var server = new TestServer (r => (200, "", r.RawUrl == "/slow" ? 5000 : 1200)))
+			{
+				var client = new RestClient ();
+				client.Init (server.Url, 2);
+				RestResponse slow = null, later = null;
+				client.ExecuteAsync (new RestRequest ("slow", Method.GET), r => slow = r);
+				var start = UnityEngine.Time.time;
+				TestServer.RunFrames (() => UnityEngine.Time.time - start > 1.2f);
+				client.ExecuteAsync (new RestRequest ("later", Method.GET), r => later = r);
+				TestServer.RunFrames (() => slow != null && later != null);
+
+				Assert.Equal ("timeout", slow.errorMessage);
+				Assert.False (later.error);
+			}
+		}
 	}
 }
