@@ -138,9 +138,15 @@ namespace UnityRest
 			else
 			{
 				response.error = false;
-				// A JSON reply that does not fit T makes JsonMapper throw, and the callback is
-				// then never called.
-				response.data = JsonMapper.ToObject<T>(www.text);
+				try
+				{
+					response.data = JsonMapper.ToObject<T>(www.text);
+				}
+				catch (JsonException e)
+				{
+					response.error = true;
+					response.errorMessage = e.Message;
+				}
 				print (www.text);
 				callback.Invoke (response);
 			}

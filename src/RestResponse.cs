@@ -1,7 +1,7 @@
 namespace UnityRest
 {
 	/// <summary>
-	/// Error is true on timeout or transport failure; errorMessage is then set.
+	/// Error is true on timeout, transport failure or a reply that does not map to T; errorMessage is then set.
 	/// </summary>
 	public class RestResponse
 	{

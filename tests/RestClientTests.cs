@@ -62,6 +62,14 @@ namespace UnityRest.Tests
 			Assert.Equal ("apple", response.data.name);
 		}
 
+		[Fact]
+		public void ReplyThatDoesNotMapToTCallsBackWithError ()
+		{
+			var response = SendForItem ("not json");
+			Assert.True (response.error);
+			Assert.False (string.IsNullOrEmpty (response.errorMessage));
+			Assert.Null (response.data);
+		}
 
 		[Theory]
 		[InlineData (null, "application/x-www-form-urlencoded")]
