@@ -81,10 +81,12 @@ namespace UnityRest
 				// Ошибка при выполнении запроса
 				response.error = true;
 				response.errorMessage = www.error + " " + www.text;
+				www.Dispose ();
 				callback.Invoke (response);
 				yield break;
 			}
 
+			www.Dispose ();
 			response.error = false;
 			callback.Invoke (response);
 		}
@@ -132,6 +134,7 @@ namespace UnityRest
 				// Ошибка при выполнении запроса
 				response.error = true;
 				response.errorMessage = www.error + " " + www.text;
+				www.Dispose ();
 				callback.Invoke (response);
 				yield break;
 			}
@@ -142,12 +145,13 @@ namespace UnityRest
 				{
 					response.data = JsonMapper.ToObject<T>(www.text);
 				}
-				catch (JsonException e)
+				catch (System.Exception e)
 				{
 					response.error = true;
 					response.errorMessage = e.Message;
 				}
 				print (www.text);
+				www.Dispose ();
 				callback.Invoke (response);
 			}
 		}

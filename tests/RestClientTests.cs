@@ -62,10 +62,12 @@ namespace UnityRest.Tests
 			Assert.Equal ("apple", response.data.name);
 		}
 
-		[Fact]
-		public void ReplyThatDoesNotMapToTCallsBackWithError ()
+		[Theory]
+		[InlineData ("not json")]
+		[InlineData ("{\"name\": {}}")]
+		public void ReplyThatDoesNotMapToTCallsBackWithError (string body)
 		{
-			var response = SendForItem ("not json");
+			var response = SendForItem (body);
 			Assert.True (response.error);
 			Assert.False (string.IsNullOrEmpty (response.errorMessage));
 			Assert.Null (response.data);
