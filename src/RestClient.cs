@@ -12,7 +12,7 @@ namespace UnityRest
 	{
 		private string BaseUrl;
 		private float timeout;
-		private HashSet<WWW> disposed = new HashSet<WWW> ();
+		private HashSet<WWW> timedOut = new HashSet<WWW> ();
 
 		public void Init(string baseUrl)
 		{
@@ -68,7 +68,7 @@ namespace UnityRest
 			var response = new RestResponse ();
 
 			// Checked first because a disposed WWW must not be read.
-			if (disposed.Remove (www))
+			if (timedOut.Remove (www))
 			{
 				response.error = true;
 				response.errorMessage = "timeout";
@@ -121,7 +121,7 @@ namespace UnityRest
 
 			var response = new RestResponse<T> ();
 
-			if (disposed.Remove (www))
+			if (timedOut.Remove (www))
 			{
 				response.error = true;
 				response.errorMessage = "timeout";
@@ -164,7 +164,7 @@ namespace UnityRest
 				// Time.time is scaled frame time, so a paused game delays the timeout.
 				if ((this.timeout > 0) && (Time.time - requestTime > timeout))
 				{
-					disposed.Add (www);
+					timedOut.Add (www);
 					www.Dispose ();
 					break;
 				}
